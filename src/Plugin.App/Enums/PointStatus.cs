@@ -1,0 +1,9 @@
+namespace Plugin.App.Enums;
+
+public enum PointStatus
+{
+    Stopped,
+    Boosted,
+    Normal,
+    Unconfigured,
+}

@@ -1,0 +1,14 @@
+using Plugin.Sdk.Wpf.Services;
+
+namespace Plugin.App.Services
+{
+    public class SimpleResourceService : ResourceService
+    {
+        public SimpleResourceService()
+        {
+            Load();
+        }
+
+        protected override bool IsDarkTheme => false;
+    }
+}
