@@ -23,6 +23,7 @@ using Resto.Front.Api;
 using Resto.Front.Api.UI;
 using Serilog;
 using Splat;
+using ILogger = Serilog.ILogger;
 
 namespace Plugin.App.Wpf.ViewModels
 {
