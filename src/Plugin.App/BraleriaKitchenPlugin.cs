@@ -5,6 +5,8 @@ using Clients.EvoKitchen;
 using Clients.EvoKitchen.Interfaces;
 using Clients.EvoKitchen.Models;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Plugin.App.EventHandlers;
 using Plugin.App.Interfaces;
 using Plugin.App.Services;
@@ -49,7 +51,7 @@ namespace Plugin.App
             builder.RegisterInstance(notificationService);
             builder.RegisterInstance(integrationService);
             builder.RegisterInstance(Log.Logger);
-            builder.RegisterInstance<IAppCache>(new CachingService());
+            builder.RegisterInstance<IAppCache>(new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions()))));
             builder.RegisterType<GeneralConstantsService>().As<IGeneralConstantsService>();
             builder.Register(c => operationService.AuthenticateByPin(c.Resolve<IGeneralConstantsService>().IikoUserPin));
             builder.RegisterType<EvoKitchenConfigurationService>().As<BaseConfigurationService<EvoKitchenConfig>>().SingleInstance();

@@ -22,6 +22,7 @@ namespace FrontHost
   wait SECONDS
   quit";
 
+        [STAThread]
         public static void Main(string[] args)
         {
             var host = new Host(ValuesOf(args, "--configs").FirstOrDefault() ?? "configs");

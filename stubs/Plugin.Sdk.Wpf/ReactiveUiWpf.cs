@@ -1,6 +1,8 @@
-// Stand-in for what ReactiveUI.WPF (not served) registers: view activation, dependency property changes, bool to Visibility.
+// Stand-in for what ReactiveUI.WPF (not served) registers: the dispatcher as main thread scheduler, view activation,
+// dependency property changes, bool to Visibility.
 using System;
 using System.ComponentModel;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Windows;
 using ReactiveUI;
@@ -17,6 +19,7 @@ namespace Plugin.Sdk.Wpf
             if (_registered)
                 return;
             _registered = true;
+            RxApp.MainThreadScheduler = DispatcherScheduler.Current;
             Locator.CurrentMutable.RegisterConstant(new ActivationFetcher(), typeof(IActivationForViewFetcher));
             Locator.CurrentMutable.RegisterConstant(new DependencyPropertyChanges(), typeof(ICreatesObservableForProperty));
             Locator.CurrentMutable.RegisterConstant(new Converters.TrueToVisibleConverter(), typeof(IBindingTypeConverter));

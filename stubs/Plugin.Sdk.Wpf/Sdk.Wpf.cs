@@ -77,7 +77,13 @@ namespace Plugin.Sdk.Wpf.ViewModels
     public class AppRouterScreen : IScreen
     {
         public RoutingState Router { get; } = new RoutingState();
-        public Window View { get; set; }
+        private object _view; // not a Window field, so that the screen loads where WPF is missing
+
+        public Window View
+        {
+            get => (Window)_view;
+            set => _view = value;
+        }
     }
 }
 
