@@ -18,8 +18,6 @@ namespace Resto.Front.Api.Data.Orders
     public enum DeliveryStatus
     {
         New,
-        Cooking,
-        OnWay,
         Closed,
         Cancelled,
     }
@@ -142,9 +140,6 @@ namespace Resto.Front.Api.Data.Kitchen
     {
         Idle,
         Processing1,
-        Processing2,
-        Processed,
-        Served,
     }
 
     public interface IKitchenOrderModifierItem

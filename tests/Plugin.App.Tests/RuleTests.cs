@@ -67,7 +67,7 @@ namespace Plugin.App.Tests
             Assert.Equal(("self_delivery", "closed"), (_conversion.ConvertToKPTOrder(order).ServiceType, _conversion.ConvertToKPTOrder(order).Status));
             order.Address = new Address();
             order.OrderType = new OrderType { OrderServiceType = OrderServiceTypes.DeliveryPickup };
-            order.DeliveryStatus = DeliveryStatus.OnWay;
+            order.DeliveryStatus = DeliveryStatus.New;
             Assert.Equal(("self_delivery", "created"), (_conversion.ConvertToKPTOrder(order).ServiceType, _conversion.ConvertToKPTOrder(order).Status));
         }
 
