@@ -84,18 +84,46 @@ namespace FrontHost
         public DateTime? SendTime { get; set; }
     }
 
-    public sealed class KitchenItem : IKitchenOrderProductItem
+    public sealed class KitchenModifier : IKitchenOrderModifierItem
+    {
+        public bool Deleted { get; set; }
+        public bool IsSeparate { get; set; }
+        public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
+    }
+
+    public abstract class KitchenCookingItem : IKitchenOrderCookingItem
     {
         public string Name { get; set; }
         public bool Deleted { get; set; }
         public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
+    }
+
+    public sealed class KitchenItem : KitchenCookingItem, IKitchenOrderProductItem
+    {
         public IReadOnlyList<IKitchenOrderModifierItem> Modifiers { get; } = new List<IKitchenOrderModifierItem>();
+    }
+
+    public sealed class KitchenComponent : IKitchenOrderCompoundItemComponent
+    {
+        public List<KitchenModifier> Modifiers { get; } = new List<KitchenModifier>();
+        IReadOnlyList<IKitchenOrderModifierItem> IKitchenOrderCompoundItemComponent.Modifiers => Modifiers;
+    }
+
+    /// <summary>An item of two halves: modifiers common to both, and each half's own.</summary>
+    public sealed class KitchenCompoundItem : KitchenCookingItem, IKitchenOrderCompoundItem
+    {
+        public List<KitchenModifier> CommonModifiers { get; set; } = new List<KitchenModifier>();
+        public KitchenComponent PrimaryComponent { get; } = new KitchenComponent();
+        public KitchenComponent SecondaryComponent { get; } = new KitchenComponent();
+        IReadOnlyList<IKitchenOrderModifierItem> IKitchenOrderCompoundItem.CommonModifiers => CommonModifiers;
+        IKitchenOrderCompoundItemComponent IKitchenOrderCompoundItem.PrimaryComponent => PrimaryComponent;
+        IKitchenOrderCompoundItemComponent IKitchenOrderCompoundItem.SecondaryComponent => SecondaryComponent;
     }
 
     public sealed class KitchenOrder : IKitchenOrder
     {
         public Guid BaseOrderId { get; set; }
-        public List<KitchenItem> Items { get; } = new List<KitchenItem>();
+        public List<KitchenCookingItem> Items { get; } = new List<KitchenCookingItem>();
         IReadOnlyList<IKitchenOrderCookingItem> IKitchenOrder.Items => Items;
     }
 }

@@ -114,8 +114,10 @@ namespace FrontHost
         public void ChangeKitchenOrderItemsProcessingStatus(IKitchenOrder kitchenOrder, IEnumerable<IKitchenOrderCookingItem> items,
             IEnumerable<IKitchenOrderModifierItem> modifiers, KitchenOrderItemProcessingStatus status)
         {
-            foreach (var item in items.Cast<KitchenItem>())
+            foreach (var item in items.Cast<KitchenCookingItem>())
                 item.ProcessingStatus = status;
+            foreach (var modifier in modifiers.Cast<KitchenModifier>())
+                modifier.ProcessingStatus = status;
         }
 
         public void AddWarningMessage(string message, string title, TimeSpan duration)

@@ -9,6 +9,7 @@ namespace Resto.Front.Api.Data.Orders
 {
     public enum OrderStatus
     {
+        New,
         NotConfirmed,
         Bill,
         Closed,

@@ -4,11 +4,13 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using Autofac;
+using EvoKitchenConfig = Clients.EvoKitchen.Models.EvoKitchenConfig;
 using FrontHost;
 using Plugin.App.Enums;
 using Plugin.App.Interfaces;
 using Plugin.App.Workers;
 using Plugin.App.Wpf.ViewModels;
+using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.ViewModels;
 using ReactiveUI;
 using Xunit;
@@ -89,7 +91,7 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
-        public void OrderSendWorker_ShowsWarning_WhenServerDoesNotAnswer()
+        public void OrderSendWorker_ShowsWarningAndResends_WhenServerRefusesOrDoesNotAnswer()
         {
             using var run = new PluginRun();
             var product = run.AddProduct("1", 100);
@@ -97,11 +99,20 @@ namespace Plugin.App.Tests
             var worker = run.Resolve<OrderSendWorker>();
             worker.Elapsed();
             run.Host.AddOrder(WithItems(new HallOrder { Number = 2 }, product));
-            run.Server.Dispose();
+            var config = run.Resolve<BaseConfigurationService<EvoKitchenConfig>>().Get();
 
+            config.Token = ""; // the server refuses requests without a token
+            worker.Elapsed();
+            Assert.Single(run.Host.Warnings);
+            config.Token = "token";
+            worker.Elapsed();
+            Assert.Equal(2, (int)run.Server.Orders.Values.Single()["Number"]);
+
+            run.Host.AddOrder(WithItems(new HallOrder { Number = 3 }, product));
+            run.Server.Dispose();
             worker.Elapsed(); // two retries, 20 s apart
 
-            Assert.Single(run.Host.Warnings);
+            Assert.Equal(2, run.Host.Warnings.Count);
         }
 
         [Fact]
@@ -111,6 +122,13 @@ namespace Plugin.App.Tests
             var product = run.AddProduct("1", 100);
             var due = run.Host.AddOrder(WithItems(Delivery("evo", 20), product, product));
             ((ProductItem)due.Items[1]).Deleted = true;
+            KitchenModifier Separate() => new KitchenModifier { IsSeparate = true };
+            var (common, primary, secondary, ofHalf) = (Separate(), Separate(), Separate(), Separate());
+            run.Host.KitchenOrders.Add(new KitchenOrder { BaseOrderId = due.Id, Items =
+            {
+                new KitchenCompoundItem { CommonModifiers = { common }, PrimaryComponent = { Modifiers = { primary } }, SecondaryComponent = { Modifiers = { secondary } } },
+                new KitchenCompoundItem { CommonModifiers = null, PrimaryComponent = { Modifiers = { ofHalf } } },
+            } });
             var otherSource = run.Host.AddOrder(WithItems(Delivery("Yandex", 20), product));
             var notYetDue = run.Host.AddOrder(WithItems(Delivery("EVO", 120), product));
             var free = run.Host.AddOrder(WithItems(Delivery("EVO", 20), run.AddProduct("2", 0)));
@@ -124,7 +142,9 @@ namespace Plugin.App.Tests
             Assert.Equal(Resto.Front.Api.Data.Orders.OrderItemStatus.Added, ((ProductItem)due.Items[1]).Status);
             var kitchenOrder = run.Host.KitchenOrders.Single();
             Assert.Equal(due.Id, kitchenOrder.BaseOrderId);
-            Assert.Equal(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Processing1, kitchenOrder.Items.Single().ProcessingStatus);
+            Assert.Equal(3, kitchenOrder.Items.Count); // the two compound items and the printed product
+            foreach (var processed in kitchenOrder.Items.Select(i => i.ProcessingStatus).Concat(new[] { common, primary, secondary, ofHalf }.Select(m => m.ProcessingStatus)))
+                Assert.Equal(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Processing1, processed);
             foreach (var untouched in new[] { otherSource, notYetDue, free })
                 Assert.Null(((ProductItem)untouched.Items[0]).PrintTime);
         }

@@ -40,7 +40,7 @@ namespace Plugin.App.Tests
             Assert.Equal((product.Id, 300m, 3m), (summary.Items[2].ProductId.Value, summary.Items[2].Price, summary.Items[2].Amount));
             Assert.Null(summary.Items[3].ProductId);
 
-            foreach (var (status, expected) in new[] { (OrderStatus.NotConfirmed, "created"), (OrderStatus.Closed, "closed"), (OrderStatus.Deleted, "deleted") })
+            foreach (var (status, expected) in new[] { (OrderStatus.New, "created"), (OrderStatus.NotConfirmed, "created"), (OrderStatus.Closed, "closed"), (OrderStatus.Deleted, "deleted") })
             {
                 order.Status = status;
                 Assert.Equal(expected, _conversion.ConvertToKPTOrder(order).Status);

@@ -70,6 +70,7 @@ namespace Plugin.App.Services
                 }
                 catch (EntityNotFoundException)
                 {
+                    order = _operationService.GetOrderById(order.Id);
                     unprintedItems = GetUnprintedItems(order);
                     operationService.PrintOrderItems(_credentials, order, unprintedItems);
                     _logger.Information("Заказ {OrderNum}:{OrderId}. Позиции были распечатаны: {@Items}.",
@@ -128,12 +129,11 @@ namespace Plugin.App.Services
                     return item switch
                     {
                         IKitchenOrderProductItem product => product.Modifiers,
-                        IKitchenOrderCompoundItem compoundItem => compoundItem.CommonModifiers?
-                            .SelectMany(сommonModifier =>
-                                compoundItem.PrimaryComponent?.Modifiers ??
+                        IKitchenOrderCompoundItem compoundItem => (compoundItem.CommonModifiers ??
                                 new List<IKitchenOrderModifierItem>())
-                            .SelectMany(сommonModifier =>
-                                compoundItem.SecondaryComponent?.Modifiers ??
+                            .Concat(compoundItem.PrimaryComponent?.Modifiers ??
+                                new List<IKitchenOrderModifierItem>())
+                            .Concat(compoundItem.SecondaryComponent?.Modifiers ??
                                 new List<IKitchenOrderModifierItem>()),
                         _ => throw new NotSupportedException()
                     };

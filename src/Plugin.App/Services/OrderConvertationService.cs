@@ -159,7 +159,7 @@ namespace Plugin.App.Services
                 return "closed";
             }
 
-            return "deleted";
+            return status == OrderStatus.Deleted ? "deleted" : "created";
         }
 
         private string GetStringAddress(IAddress address)

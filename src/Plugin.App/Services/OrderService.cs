@@ -45,6 +45,7 @@ namespace Plugin.App.Services
 
                 _logger.Error("Attempt to send orders has an unsuccessful response: {ErrorMessage}",
                     response.ErrorMessage);
+                throw new InvalidOperationException($"Сервер не принял заказы: {(int)response.StatusCode}");
             }
             catch (TimeoutException)
             {
@@ -53,6 +54,7 @@ namespace Plugin.App.Services
             catch (Exception e)
             {
                 _logger.Error(e, "Error while trying to send orders: {ErrorMessage}", e.Message);
+                throw;
             }
         }
 
