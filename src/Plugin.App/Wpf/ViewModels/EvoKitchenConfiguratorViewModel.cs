@@ -66,48 +66,46 @@ namespace Plugin.App.Wpf.ViewModels
             StartBoostTimeCommand = ReactiveCommand.CreateFromObservable(StartBoostTime);
             CancelBoostTimeCommand = ReactiveCommand.CreateFromObservable(CancelBoostTime);
 
-            var disposables = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
             LoadConfigCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             SaveConfigCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             StartStopTimeCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             CancelStopTimeCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             StartBoostTimeCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             CancelBoostTimeCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-            }).DisposeWith(disposables);
+            }).DisposeWith(_disposables);
 
             UpdateStatusCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, "При обновлении статуса произошла непредвиденная ошибка: {ErrorMessage}", ex.Message);
                 IsUpdatingFromServer = false;
-            }).DisposeWith(disposables);
-
-            _disposables = disposables;
+            }).DisposeWith(_disposables);
 
             RemoveSourceCommand = ReactiveCommand.Create<string>((item) => { SourceForCookingList.Remove(item); });
-            AddSourceCommand = ReactiveCommand.CreateFromObservable(AddTerminal, this.WhenAnyValue(x => x.SourceForCooking).Select(x => !String.IsNullOrWhiteSpace(x))).DisposeWith(_disposables);
+            AddSourceCommand = ReactiveCommand.CreateFromObservable(AddSource, this.WhenAnyValue(x => x.SourceForCooking).Select(x => !String.IsNullOrWhiteSpace(x))).DisposeWith(_disposables);
 
             IsUpdatingFromServer = true;
 
@@ -306,11 +304,11 @@ namespace Plugin.App.Wpf.ViewModels
 
         private IObservable<Unit> UpdateStatus()
         {
-            Dispatcher.Invoke(() => { return IsUpdatingFromServer = true; });
+            Dispatcher.Invoke(() => IsUpdatingFromServer = true);
 
             return Observable.Start(() =>
             {
-                var (status, minutes, index) = _controlService.GetStatus();
+                var (status, minutes, ratio) = _controlService.GetStatus();
 
                 switch (status)
                 {
@@ -324,7 +322,7 @@ namespace Plugin.App.Wpf.ViewModels
                     case Enums.PointStatus.Boosted:
                         StopHours = 0;
                         BoostHours = (int)Math.Ceiling(minutes / 60d);
-                        BoostRatio = index;
+                        BoostRatio = ratio;
                         IsBoosted = true;
                         IsStopped = false;
                         break;
@@ -349,7 +347,7 @@ namespace Plugin.App.Wpf.ViewModels
             }, RxApp.MainThreadScheduler);
         }
 
-        public IObservable<Unit> AddTerminal()
+        public IObservable<Unit> AddSource()
         {
             return Observable.Start(() =>
             {
