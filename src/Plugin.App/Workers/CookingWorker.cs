@@ -44,14 +44,14 @@ namespace Plugin.App.Workers
 
             if (config.AutomaticCookingEnabled ?? true)
             {
-                foreach (var item in _operationService.GetDeliveryOrders(false)
-                    .Where(item => item.ResultSum > 0M)
-                    .Where(item => item.ExpectedDeliverTime.AddSeconds(-1 * (item.Duration?.TotalSeconds ?? 0)) < DateTime.Now)
-                    .Where(item => config.SourcesForCooking.Any(source => source.Equals(item.OriginName, StringComparison.OrdinalIgnoreCase))))
+                foreach (var order in _operationService.GetDeliveryOrders(false)
+                    .Where(order => order.ResultSum > 0M)
+                    .Where(order => order.ExpectedDeliverTime.AddSeconds(-1 * (order.Duration?.TotalSeconds ?? 0)) < DateTime.Now)
+                    .Where(order => config.SourcesForCooking.Any(source => source.Equals(order.OriginName, StringComparison.OrdinalIgnoreCase))))
                 {
                     try
                     {
-                        _cookingService.StartOrderCooking(item, _operationService);
+                        _cookingService.StartOrderCooking(order, _operationService);
                     }
                     catch (Exception ex)
                     {

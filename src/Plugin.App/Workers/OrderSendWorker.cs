@@ -73,7 +73,7 @@ namespace Plugin.App.Workers
                 Logger.Information("[{WorkerName}] Get list to send {Count} orders. Order numbers: {OrderNumbers}",nameof(OrderSendWorker), orders.Count(), orders.Select(o=> o.Number).ToList());
                 return orders;
             }
-            catch (ArgumentNullException _)
+            catch (ArgumentNullException)
             {
                 Logger.Information("[{WorkerName}]The list of orders was not updated with new orders",nameof(OrderSendWorker));
                 return null;
@@ -97,7 +97,7 @@ namespace Plugin.App.Workers
                     Logger.Information("[{WorkerName}] Last revision is {revision}", nameof(OrderSendWorker), revision);
                     return revision;
                 }
-                catch (InvalidOperationException _)
+                catch (InvalidOperationException)
                 {
                     Logger.Information("[{WorkerName}] Failed to get the latest revision because the list of orders is unavailable.", nameof(OrderSendWorker));
                     return revision;
