@@ -60,8 +60,7 @@ namespace Plugin.App.Services
         {
             List<Item> items = GetItems();
 
-            var guid = Guid.NewGuid();
-            var param = new ItemsParam(items, guid);
+            var param = new ItemsParam(items, Guid.NewGuid());
 
             RetryPolicy retryPolicy = Policy
                 .Handle<TimeoutException>()
@@ -120,8 +119,7 @@ namespace Plugin.App.Services
         {
             List<Category> categories = GetCategories();
 
-            var guid = Guid.NewGuid();
-            var param = new CategoriesParam(categories, guid);
+            var param = new CategoriesParam(categories, Guid.NewGuid());
 
             RetryPolicy retryPolicy = Policy
                 .Handle<TimeoutException>()

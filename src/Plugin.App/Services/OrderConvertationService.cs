@@ -68,7 +68,7 @@ namespace Plugin.App.Services
         {
             try
             {
-                var kptOrder = new OrderSummary
+                return new OrderSummary
                 {
                     ServiceType = GetStringServiceType(order),
                     Id = order.Id,
@@ -78,7 +78,6 @@ namespace Plugin.App.Services
                     Status = GetStringStatus(order.Status),
                     Items = order.Items?.Select(item => ConvertToKPTItem(item)).ToList()
                 };
-                return kptOrder;
             }
             catch (Exception e)
             {
@@ -242,13 +241,11 @@ namespace Plugin.App.Services
 
         private OrderItem ConvertFromServiceItem(IOrderServiceItem item)
         {
-            var kptItem = new OrderItem
+            return new OrderItem
             {
                 Id = item.Id,
                 Status = GetItemStatus(item),
             };
-
-            return kptItem;
         }
 
         private string GetItemStatus(IOrderRootItem item)

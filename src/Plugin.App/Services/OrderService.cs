@@ -60,9 +60,8 @@ namespace Plugin.App.Services
 
         public bool TrySendOrders(List<IOrder> orders)
         {
-            var guid = Guid.NewGuid();
             var summaries = orders.Select(order => _orderConvertationService.ConvertToKPTOrder(order)).ToList();
-            var param = new OrdersParam(summaries, guid);
+            var param = new OrdersParam(summaries, Guid.NewGuid());
 
             RetryPolicy retryPolicy = Policy
                 .Handle<TimeoutException>()
